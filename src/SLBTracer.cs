@@ -24,5 +24,15 @@ namespace Siemens.VirtualCommisioning.Utilities
         {
             SLBTraceTool.Text(lvl, fmt, args);
         }
+
+        public static void Trace(string msg)
+        {
+            SLBTraceTool.Trace(SLBTraceLevelProvider.Err(), msg);
+        }
+
+        public static void Err(string fmt, params object[] args)
+        {
+            SLBTraceTool.Text(SLBTraceLevelProvider.Err(), fmt, args);
+        }
     }
 }

@@ -417,7 +417,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 
             // The process information is read freshly from the id rather than from the start info,
             // so it reflects the process that actually started.
-            var processInfo = VCProcInfo.ReadProcessInformation(processId);
+            var processInfo = VCProcInfo.ReadProcessInformation(processId, waitForInputIdleTime);
             if (!processInfo.Succeeded)
             {
                 SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Could not determine process information!");

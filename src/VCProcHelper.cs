@@ -1,7 +1,6 @@
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
 using System;
 using System.Diagnostics;
-using Siemens.VirtualPlatform.Middleware.Implementation;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 
 namespace Siemens.VirtualCommisioning.Utilities

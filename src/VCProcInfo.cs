@@ -2,7 +2,6 @@ using System;
 using Siemens.VirtualCommisioning.Utilities.Interfaces;
 using System.Diagnostics;
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
-using Siemens.VirtualPlatform.Middleware.Implementation;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 
 namespace Siemens.VirtualCommisioning.Utilities

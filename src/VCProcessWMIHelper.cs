@@ -1,7 +1,6 @@
 using System;
 using System.Management;
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
-using Siemens.VirtualPlatform.Middleware.Implementation;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 
 namespace Siemens.VirtualCommisioning.Utilities

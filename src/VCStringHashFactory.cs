@@ -1,7 +1,6 @@
 using System;
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
 using Siemens.VirtualCommisioning.Utilities.Interfaces;
-using Siemens.VirtualPlatform.Middleware.Implementation;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 
 namespace Siemens.VirtualCommisioning.Utilities
