@@ -20,8 +20,8 @@ namespace Siemens.VirtualCommisioning.Utilities
         {
             try
             {
-                //Open an EventWaitHandle with the name as identifier, a false initial state and manual reset
-                _eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, name);
+                //Open an EventWaitHandle with the name as identifier and the given initial state and reset mode
+                _eventWaitHandle = new EventWaitHandle(initialState, mode, name);
             }
             catch (System.IO.IOException e)
             {

@@ -88,7 +88,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         /// </summary>
         public bool TryLock()
         {
-            return LockSem(0).Succeeded;
+            return LockSem(0).Value;
         }
 
         /// <summary>
