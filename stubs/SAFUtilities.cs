@@ -7,6 +7,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Schema;
 using Siemens.SAF.Utilities.Interfaces;
+using Siemens.VirtualPlatform.Middleware.Interfaces;
 
 namespace Siemens.SAF.Utilities.Interfaces
 {
@@ -24,7 +25,7 @@ namespace Siemens.SAF.Utilities.Interfaces
 
 namespace Siemens.SAF.Utilities
 {
-    public class SUResult<T>
+    public class SUResult<T> : IVCResult<T>
     {
         public SUResult()
         {
