@@ -79,7 +79,7 @@ namespace Siemens.SAF.Utilities
     {
         private readonly string _path;
 
-        public SUFileHelper(string path) : this(path, true)
+        public SUFileHelper(string path) : this(path, false)
         {
         }
 
