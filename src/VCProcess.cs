@@ -231,10 +231,11 @@ namespace Siemens.VirtualCommisioning.Utilities
             }
             try
             {
+                // ProcessName is read before the kill: once the process has exited, reading it
+                // throws, which would report a successful kill as a failure.
+                string processName = ProcessName;
                 this._internalProcess.Kill();
-                // ProcessName is read after the kill and may be null, so an empty string stands in
-                // for the log.
-                SLBTracer.Text(SLBTraceLevelProvider.Wrn(), "Killed process {0}", ProcessName ?? "");
+                SLBTracer.Text(SLBTraceLevelProvider.Wrn(), "Killed process {0}", processName ?? "");
             }
             catch (System.ComponentModel.Win32Exception e)
             {
