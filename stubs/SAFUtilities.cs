@@ -102,8 +102,7 @@ namespace Siemens.SAF.Utilities
         /// </summary>
         public string GetDirPath()
         {
-            SUResult<string> dir = SUPath.Try(() => Path.GetDirectoryName(_path));
-            return dir.Succeeded ? dir.Value : null;
+            return SUPath.Try(() => Path.GetDirectoryName(_path)).Value;
         }
 
         /// <summary>
@@ -111,8 +110,7 @@ namespace Siemens.SAF.Utilities
         /// </summary>
         public string GetFileName(bool withExtension)
         {
-            SUResult<string> name = SUPath.Try(() => withExtension ? Path.GetFileName(_path) : Path.GetFileNameWithoutExtension(_path));
-            return name.Value;
+            return SUPath.Try(() => withExtension ? Path.GetFileName(_path) : Path.GetFileNameWithoutExtension(_path)).Value;
         }
     }
 
