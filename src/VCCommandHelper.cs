@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
 using Siemens.VirtualCommisioning.Utilities.Interfaces;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
@@ -64,12 +65,13 @@ namespace Siemens.VirtualCommisioning.Utilities
                 }
 
                 var output = string.Empty;
+                Task<string> errorText = null;
 
                 try
                 {
-                    // Output is read fully before standard error is read. If the command fills the
-                    // error pipe first, this read can wait indefinitely, since nothing drains
-                    // standard error yet.
+                    // Standard error is drained while the output is read, so a command that fills
+                    // the error pipe cannot block this read.
+                    errorText = process.StandardError.ReadToEndAsync();
                     output += process.StandardOutput.ReadToEnd();
                 }
                 /* Exception can be thrown. Behaviour proven by developers. */
@@ -95,7 +97,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                     // Error text is appended after all output, so the two are not interleaved in
                     // the order the command wrote them. For example, output "a" and error "b" give
                     // "ab".
-                    output += process.StandardError.ReadToEnd();
+                    output += errorText.GetAwaiter().GetResult();
                 }
                 /* Exception can be thrown. Behaviour proven by developers. */
                 catch (System.InvalidOperationException exc)

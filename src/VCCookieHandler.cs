@@ -77,8 +77,9 @@ namespace Siemens.VirtualCommisioning.Utilities
 
         private bool IsValidCookie(uint cookie)
         {
-            // Accepts only values below _nextCookie, that is, values already handed out.
-            return cookie >= 0 && cookie < _nextCookie;
+            // Accepts only values from the first cookie up to below _nextCookie, that is, values
+            // already handed out.
+            return cookie >= _initialCookie && cookie < _nextCookie;
         }
 
         private uint GetCookie()

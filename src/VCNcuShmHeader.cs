@@ -246,9 +246,12 @@ namespace Siemens.VirtualCommisioning.Utilities
             
             nextPosition += writeResult.Value;
             
-            // The name is written without an explicit 48-byte length, so how many bytes it takes
-            // depends on the string and the helper, not on ByteSize.
-            writeResult = sharedMemoryAccess.WriteMultiByteString(SharedMemoryName,nextPosition);
+            // The name fills the whole 48-byte field: cut at 48 characters and padded with zero
+            // bytes, so no tail of a longer name written earlier stays behind.
+            string nameField = string.IsNullOrEmpty(SharedMemoryName)
+                ? SharedMemoryName
+                : SharedMemoryName.PadRight(48, '\0').Substring(0, 48);
+            writeResult = sharedMemoryAccess.WriteMultiByteString(nameField, nextPosition);
 
             if (!writeResult.Succeeded)
             {

@@ -137,22 +137,42 @@ namespace OpenMcdf
         }
     }
 
+    /// <summary>
+    /// Only the root keeps OpenMcdf's object. Every other storage, and every stream, keeps its
+    /// path (parent and name) and opens its entry afresh for each call: an OpenMcdf object kept
+    /// while siblings are added writes its stale copy of the entry's links back.
+    /// </summary>
     public class CFStorage
     {
-        private readonly Storage _storage;
+        private readonly RootStorage _root;
+        private readonly CFStorage _parent;
+        private readonly string _name;
 
-        internal CFStorage(Storage storage)
+        internal CFStorage(RootStorage root)
         {
-            _storage = storage;
+            _root = root;
+        }
+
+        private CFStorage(CFStorage parent, string name)
+        {
+            _parent = parent;
+            _name = name;
+        }
+
+        internal Storage Open()
+        {
+            return _parent == null ? _root : _parent.Open().OpenStorage(_name);
         }
 
         public CFStorage AddStorage(string storageName)
         {
             return Call(() =>
             {
-                if (_storage.ContainsEntry(storageName))
+                Storage storage = Open();
+                if (storage.ContainsEntry(storageName))
                     throw new CFDuplicatedItemException("Storage " + storageName + " already exists.");
-                return new CFStorage(_storage.CreateStorage(storageName));
+                storage.CreateStorage(storageName);
+                return new CFStorage(this, storageName);
             });
         }
 
@@ -161,19 +181,21 @@ namespace OpenMcdf
             return Call(() =>
             {
                 Storage storage;
-                if (!_storage.TryOpenStorage(storageName, out storage))
+                if (!Open().TryOpenStorage(storageName, out storage))
                     throw new CFItemNotFound("Storage " + storageName + " not found.");
-                return new CFStorage(storage);
-            });
+                return new CFStorage(this, storageName);
+            }, true);
         }
 
         public CFStream AddStream(string streamName)
         {
             return Call(() =>
             {
-                if (_storage.ContainsEntry(streamName))
+                Storage storage = Open();
+                if (storage.ContainsEntry(streamName))
                     throw new CFDuplicatedItemException("Stream " + streamName + " already exists.");
-                return new CFStream(_storage.CreateStream(streamName));
+                storage.CreateStream(streamName).Dispose();
+                return new CFStream(this, streamName);
             });
         }
 
@@ -182,31 +204,39 @@ namespace OpenMcdf
             return Call(() =>
             {
                 CfbStream stream;
-                if (!_storage.TryOpenStream(streamName, out stream))
+                if (!Open().TryOpenStream(streamName, out stream))
                     throw new CFItemNotFound("Stream " + streamName + " not found.");
-                return new CFStream(stream);
-            });
+                stream.Dispose();
+                return new CFStream(this, streamName);
+            }, true);
         }
 
         public void Delete(string entryName)
         {
             Call(() =>
             {
-                if (!_storage.ContainsEntry(entryName))
+                Storage storage = Open();
+                if (!storage.ContainsEntry(entryName))
                     throw new CFItemNotFound("Entry " + entryName + " not found.");
-                _storage.Delete(entryName);
+                storage.Delete(entryName);
                 return true;
             });
         }
 
         /// <summary>
-        /// Turns OpenMcdf 3's exceptions into the CF exceptions the callers catch.
+        /// Turns OpenMcdf 3's exceptions into the CF exceptions the callers catch. A name that is
+        /// null, too long or holds a character a name may not have is a CFException, and for a
+        /// lookup it is not found.
         /// </summary>
-        internal static T Call<T>(Func<T> action)
+        internal static T Call<T>(Func<T> action, bool lookup = false)
         {
             try
             {
                 return action();
+            }
+            catch (ArgumentException e)
+            {
+                throw lookup ? new CFItemNotFound(e.Message) : new CFException(e.Message, e);
             }
             catch (ObjectDisposedException e)
             {
@@ -225,23 +255,27 @@ namespace OpenMcdf
 
     public class CFStream
     {
-        private readonly CfbStream _stream;
+        private readonly CFStorage _parent;
+        private readonly string _name;
 
-        internal CFStream(CfbStream stream)
+        internal CFStream(CFStorage parent, string name)
         {
-            _stream = stream;
+            _parent = parent;
+            _name = name;
         }
 
         public byte[] GetData()
         {
             return CFStorage.Call(() =>
             {
-                var data = new byte[_stream.Length];
-                _stream.Position = 0;
-                int read = 0, n;
-                while (read < data.Length && (n = _stream.Read(data, read, data.Length - read)) > 0)
-                    read += n;
-                return data;
+                using (CfbStream stream = _parent.Open().OpenStream(_name))
+                {
+                    var data = new byte[stream.Length];
+                    int read = 0, n;
+                    while (read < data.Length && (n = stream.Read(data, read, data.Length - read)) > 0)
+                        read += n;
+                    return data;
+                }
             });
         }
 
@@ -252,9 +286,12 @@ namespace OpenMcdf
         {
             CFStorage.Call(() =>
             {
-                _stream.SetLength(0);
-                _stream.Write(data, 0, data.Length);
-                _stream.Flush();
+                using (CfbStream stream = _parent.Open().OpenStream(_name))
+                {
+                    stream.SetLength(0);
+                    stream.Write(data, 0, data.Length);
+                    stream.Flush();
+                }
                 return true;
             });
         }

@@ -49,6 +49,46 @@ namespace Utilities.Tests
         }
 
         [Fact]
+        public void HelpersKeptWhileOthersAreAddedStayUsable()
+        {
+            string path = Path.Combine(_dir, "order.cfb");
+            using (var file = new VCCompoundFileHelper())
+            {
+                Assert.True(file.CreateCompoundFile(path, false));
+                var root = file.OpenRootStorage().Value;
+                var a = root.AddStorage("A").Value;
+                var b = root.AddStorage("B").Value;
+                Assert.True(b.AddStream("b").Value.SetData(new byte[] { 2 }));
+                Assert.True(a.AddStream("a").Value.SetData(new byte[] { 1 }));
+                var streams = new[] { root.AddStream("x").Value, root.AddStream("y").Value, root.AddStream("z").Value };
+                for (int i = 0; i < streams.Length; i++)
+                    Assert.True(streams[i].SetData(new byte[] { (byte)i }));
+                var s = root.AddStorage("S").Value;
+                var l = s.AddStorage("L").Value;
+                Assert.True(s.AddStream("s1").Value.SetData(new byte[] { 11 }));
+                Assert.True(s.AddStream("s2").Value.SetData(new byte[] { 12 }));
+                Assert.True(l.AddStream("l").Value.SetData(new byte[] { 13 }));
+                Assert.True(file.Commit(false));
+                Assert.True(file.Close());
+            }
+
+            using (var file = new VCCompoundFileHelper())
+            {
+                Assert.True(file.OpenCompoundFile(path, true));
+                var root = file.OpenRootStorage().Value;
+                Assert.Equal(new byte[] { 1 }, root.GetStorage("A").Value.GetStream("a").Value.GetData().Value);
+                Assert.Equal(new byte[] { 2 }, root.GetStorage("B").Value.GetStream("b").Value.GetData().Value);
+                Assert.Equal(new byte[] { 0 }, root.GetStream("x").Value.GetData().Value);
+                Assert.Equal(new byte[] { 1 }, root.GetStream("y").Value.GetData().Value);
+                Assert.Equal(new byte[] { 2 }, root.GetStream("z").Value.GetData().Value);
+                var s = root.GetStorage("S").Value;
+                Assert.Equal(new byte[] { 11 }, s.GetStream("s1").Value.GetData().Value);
+                Assert.Equal(new byte[] { 12 }, s.GetStream("s2").Value.GetData().Value);
+                Assert.Equal(new byte[] { 13 }, s.GetStorage("L").Value.GetStream("l").Value.GetData().Value);
+            }
+        }
+
+        [Fact]
         public void DeleteAndShrink()
         {
             string path = Path.Combine(_dir, "big.cfb");
@@ -117,6 +157,11 @@ namespace Utilities.Tests
                 Assert.False(root.AddStream("S").Succeeded);
                 Assert.False(root.GetStorage("T").Succeeded);
                 Assert.False(root.GetStream("T").Succeeded);
+                string longName = new string('n', 32);
+                Assert.False(root.AddStorage(longName).Succeeded);
+                Assert.False(root.AddStream(longName).Succeeded);
+                Assert.False(root.GetStorage(longName).Succeeded);
+                Assert.False(root.GetStream(longName).Succeeded);
                 var stream = root.AddStream("D").Value;
                 Assert.False(stream.SetData(null));
                 Assert.True(stream.SetData(new byte[] { 1 }));

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Win32;
 using Siemens.VirtualCommisioning.Utilities;
 using Xunit;
@@ -47,9 +48,27 @@ namespace Utilities.Tests
         [Fact]
         public void ShellCommandGivesOutputThenErrors()
         {
-            var result = new VCCommandHelper().ExecuteShellCommand("echo err >&2; echo out; exit 3");
+            var helper = new VCCommandHelper();
+            var result = helper.ExecuteShellCommand("echo err >&2; echo out; exit 3");
             Assert.True(result.Succeeded);
             Assert.Equal("out\nerr\n", result.Value);
+
+            var flood = helper.ExecuteShellCommand("printf %0100000d 0 >&2; echo out");
+            Assert.True(flood.Succeeded);
+            Assert.Equal(100004, flood.Value.Length);
+            Assert.StartsWith("out\n000", flood.Value);
+
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "my dir");
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Assert.True(helper.ExecuteShellCommand("echo spaced > \"" + dir + "/out.txt\"").Succeeded);
+                Assert.Equal("spaced\n", File.ReadAllText(Path.Combine(dir, "out.txt")));
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(dir), true);
+            }
         }
     }
 }

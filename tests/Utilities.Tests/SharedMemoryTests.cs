@@ -112,11 +112,12 @@ namespace Utilities.Tests
             using (var shm = new VCShmHelper(false))
             {
                 Assert.True(shm.CreateSharedMemory(UniqueName(), (ulong)VCNcuShmHeader.ByteSize()));
-                var written = new VCNcuShmHeader(3, "NCU_SHM_1") { SharedMemorySize = (int)shm.ByteSize };
+                Assert.True(new VCNcuShmHeader(3, "SIMNCU_AXIS_1").WriteToSharedMemory(shm, 0).Succeeded);
+                var written = new VCNcuShmHeader(3, "NCU2") { SharedMemorySize = (int)shm.ByteSize };
                 Assert.True(written.IsValid());
                 var end = written.WriteToSharedMemory(shm, 0);
                 Assert.True(end.Succeeded);
-                Assert.Equal(25UL, end.Value);
+                Assert.Equal(64UL, end.Value);
 
                 var read = new VCNcuShmHeader();
                 Assert.False(read.IsValid());
@@ -128,7 +129,7 @@ namespace Utilities.Tests
                 Assert.Equal(32768, read.SharedMemorySize);
                 Assert.Equal(3, read.HeaderVersion);
                 Assert.Equal(1, read.SharedMemoryState);
-                Assert.Equal("NCU_SHM_1", read.SharedMemoryName);
+                Assert.Equal("NCU2", read.SharedMemoryName);
             }
         }
 

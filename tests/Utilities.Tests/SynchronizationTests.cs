@@ -20,6 +20,7 @@ namespace Utilities.Tests
             Assert.Equal(10u, cookies.FreeCookie);
             Assert.Equal(11u, cookies.FreeCookie);
             Assert.True(cookies.ReleaseCookie(10));
+            Assert.False(cookies.ReleaseCookie(5));
             Assert.Equal(10u, cookies.FreeCookie);
             Assert.Equal(12u, cookies.FreeCookie);
         }
