@@ -37,15 +37,14 @@ namespace Siemens.VirtualCommisioning.Utilities
         }
 
         /// <summary>
-        /// Value is dereferenced for both its text and its runtime type name, so this formatting
-        /// relies on Value being non-null.
+        /// A null Value, as in a default or failed result, leaves its text and type name empty.
         /// </summary>
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "VCByteResult: Value={0}, BytesUsed={1}, Type={2}, Result={3}",
-                Value.ToString(),
+                Value?.ToString(),
                 BytesUsed.ToString(),
-                Value.GetType().Name,
+                Value?.GetType().Name,
                 Succeeded.ToString());
         }
     }

@@ -37,8 +37,9 @@ namespace Siemens.VirtualCommisioning.Utilities
         /// <param name="overwriteExisting">Enables or disables the overwriting of existing files.</param>
         public bool CreateCompoundFile(string path, bool overwriteExisting)
         {
-            // Empty in-memory compound file. It is saved to path below and then always closed in
-            // the finally block.
+            // A file still open in this helper is closed first. The new empty in-memory compound
+            // file is saved to path below and then always closed in the finally block.
+            _compoundFile?.Close();
             _compoundFile = new CompoundFile();
 
             // With overwriteExisting true the existence check is skipped, and Save is called on
@@ -112,6 +113,9 @@ namespace Siemens.VirtualCommisioning.Utilities
         /// </summary>
         public bool OpenCompoundFile(string path, bool readOnly)
         {
+            // A file still open in this helper is closed before another is opened.
+            _compoundFile?.Close();
+            _compoundFile = null;
             _readOnly = readOnly;
 
             // set file opening mode, fixed configuration to Default.

@@ -275,6 +275,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             /// <summary>
             /// DLL Full Path.
             /// </summary>
+            [MarshalAs(UnmanagedType.LPWStr)]
             public string FullPath;
 
             /// <summary>
@@ -298,14 +299,15 @@ namespace Siemens.VirtualCommisioning.Utilities
             public uint TimeDateStamp;
 
             /// <summary>
-            /// VersionInfo.
+            /// VersionInfo, the native VS_FIXEDFILEINFO held inline (13 DWORDs).
             /// </summary>
-            public IntPtr VersionInfo;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 13)]
+            public uint[] VersionInfo;
 
             /// <summary>
             /// CV.
             /// </summary>
-            public uint CvRecord;
+            public IntPtr CvRecord;
 
             /// <summary>
             /// Size of CV Data.
@@ -523,7 +525,6 @@ namespace Siemens.VirtualCommisioning.Utilities
             /// <summary>
             /// A pointer to a user-defined callback function.
             /// </summary>
-            [MarshalAs(UnmanagedType.FunctionPtr)]
             public IntPtr CallbackRoutine;
             /// <summary>
             /// A pointer to the AddMinidumpCallbackParamData function.

@@ -98,6 +98,12 @@ namespace Siemens.VirtualCommisioning.Utilities
 		/// <param name="hwnd">Handle of the inner window</param>
 		protected override void DestroyWindowCore(HandleRef hwnd)
 		{
+			// The parent gets its own window procedure back, so it no longer calls this host's
+			// delegate once the host is gone.
+			if (s_oldWndProc != IntPtr.Zero)
+			{
+				VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(hwnd.Handle), -4, s_oldWndProc);
+			}
 			VCWin32NativeDllWrapper.DestroyWindow(hwnd.Handle);
 		}
 

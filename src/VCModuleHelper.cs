@@ -151,9 +151,9 @@ namespace Siemens.VirtualCommisioning.Utilities
         }
 
         /// <summary>
-        /// Builds a throw-away container over the one module file and satisfies the imports of
-        /// compositionTarget from it. Returns false on any handled failure. The imports already
-        /// assigned to the target stay in place after the container is disposed.
+        /// Builds a container over the one module file and satisfies the imports of
+        /// compositionTarget from it. Returns false on any handled failure. On success the
+        /// container is kept for the target's imports and is not disposed.
         /// </summary>
         public static bool LoadModuleWithMEF(string strModulePath, Object compositionTarget)
         {
@@ -226,20 +226,21 @@ namespace Siemens.VirtualCommisioning.Utilities
             }
             finally
             {
-                // Disposal runs from the outermost object inward (container, aggregate catalog,
-                // directory catalog), and each is null-checked because construction can fail
-                // partway through.
-                if (container != null)
+                // After a failure, disposal runs from the outermost object inward (container,
+                // aggregate catalog, directory catalog), and each is null-checked because
+                // construction can fail partway through. After success they stay alive, since the
+                // target's parts and lazy imports belong to the container.
+                if (container != null && !success)
                 {
                     container.Dispose();
                 }
 
-                if (catalog != null)
+                if (catalog != null && !success)
                 {
                     catalog.Dispose();
                 }
                 
-                if (directoryCatalog != null)
+                if (directoryCatalog != null && !success)
                 {
                     directoryCatalog.Dispose();
                 }

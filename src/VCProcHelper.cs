@@ -90,6 +90,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             var mainWindowHandle = GetProcessMainWindowHandle(procInstance);
             if (!mainWindowHandle.Succeeded)
             {
+                procInstance.Dispose();
                 SLBTracer.Trace(SLBTraceLevelProvider.Err(), "error to get mainwindowhandle");
                 return false;
             }
@@ -100,6 +101,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                 var procThreadsResult = GetProcessThreads(procInstance);
                 if (!procThreadsResult.Succeeded)
                 {
+                    procInstance.Dispose();
                     SLBTracer.Trace(SLBTraceLevelProvider.Err(), "error to get process threads");
                     return false;
                 }
@@ -116,11 +118,13 @@ namespace Siemens.VirtualCommisioning.Utilities
                 // Closing the main window is left to VCProcCtrl, using the stored pid.
                 if (!vcProc.CloseProcessMainWindow(_procID))
                 {
+                    procInstance.Dispose();
                     SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Could not close main window!");
                     return false;
                 }
             }
 
+            procInstance.Dispose();
             return true;
         }
 
@@ -146,6 +150,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                 VCWin32NativeDllWrapper.EnumThreadWindows((uint)t.Id, EnumThreadCallbackWMUSER, IntPtr.Zero);
             }
 
+            procInstance.Dispose();
             return true;
         }
 

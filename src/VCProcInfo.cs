@@ -93,6 +93,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             if (!mainModuleFileName.Succeeded || !mainModuleName.Succeeded)
             {
                 SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't get process information");
+                curProc.Dispose();
                 return result;
             }
 
@@ -110,9 +111,11 @@ namespace Siemens.VirtualCommisioning.Utilities
             catch (Exception e) when (e is InvalidOperationException || e is NotSupportedException || e is PlatformNotSupportedException)
             {
                 SLBTracer.Text(SLBTraceLevelProvider.Err(), "Can't get mainwindowTitle: {0}", e);
+                curProc.Dispose();
                 return result;
             }
 
+            curProc.Dispose();
             return new VCResult<VCProcInfo>(processDescription, true);
         }
 

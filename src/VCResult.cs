@@ -51,13 +51,13 @@ namespace Siemens.VirtualCommisioning.Utilities
         }
 
         /// <summary>
-        /// Value must be non-null, because both ToString and GetType are called on it.
+        /// A null Value, as in a default or failed result, leaves its text and type name empty.
         /// </summary>
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "VCResult: Value={0}, Type={1}, Result={2}",
-                (Value).ToString(),
-                (Value).GetType().Name,
+                (Value)?.ToString(),
+                (Value)?.GetType().Name,
                 (Succeeded).ToString());
         }
     }

@@ -61,8 +61,8 @@ namespace Siemens.VirtualCommisioning.Utilities
             
             _xmlXPathNavigator = result.Value;
             _xmlNamespaceManager = new XmlNamespaceManager(_xmlXPathNavigator.NameTable);
-            // Every query step is prefixed with this prefix, so element names must live in this
-            // namespace to match.
+            // Every element step of a query is prefixed with this prefix, so element names must
+            // live in this namespace to match.
             _xmlNamespaceManager.AddNamespace("ns", "http://www.siemens.example/840evo.xsd");
 
             return true;
@@ -71,7 +71,8 @@ namespace Siemens.VirtualCommisioning.Utilities
         /// <summary>
         /// Qualifies each step: "Settings/Item" or "/Settings//Item" becomes
         /// "/ns:Settings/ns:Item"; empty segments are dropped, so "//" descendant steps collapse
-        /// and relative queries become absolute.
+        /// and relative queries become absolute. An attribute step ("@name") or a node test such as
+        /// "text()" is kept unprefixed.
         /// </summary>
         private static string AppendNamespaceToXPathQuery(string query)
         {
@@ -80,7 +81,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             foreach (string path in items)
             {
                 if (path.Length > 0)
-                    sb.Append(string.Format(CultureInfo.InvariantCulture, "/ns:{0}", path));
+                    sb.Append(string.Format(CultureInfo.InvariantCulture, path.StartsWith("@") || path.EndsWith(")") ? "/{0}" : "/ns:{0}", path));
             }
             
             return sb.ToString();

@@ -356,7 +356,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             catch (System.IO.IOException ex)
             {
                 SLBTracer.Text(SLBTraceLevelProvider.Err(), "IOException: {0}!", ex.ToString());
-                return false;
+                _theSharedMemoryAccessor = null;
             }
 
 			// On failure the mapped file is disposed too, so IsReady stays false and no half-open
@@ -501,10 +501,8 @@ namespace Siemens.VirtualCommisioning.Utilities
                 return ret;
             }
 
-            // Requires room for one byte past the 2 * nMaxLength bytes of chars, so a string that
-            // ends exactly at the region end is refused here even though ReadArray would accept
-            // it.
-            if (!CheckOffset(nByteOffset + 2u * nMaxLength))
+            // The last of the 2 * nMaxLength bytes of chars must lie inside the region.
+            if (!CheckOffset(nByteOffset + 2u * nMaxLength - 1))
             {
                 SLBTracer.Text(SLBTraceLevelProvider.Err(), "Offset {0} out of range!", nByteOffset);
                 return ret;

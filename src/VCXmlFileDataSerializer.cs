@@ -20,6 +20,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         /// fail and SaveData returns false.
         /// </summary>
         VCXmlFileInfo _xmlFile = null;
+        Type _resourceObjectType = null;
         #endregion
 
 
@@ -32,6 +33,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             if (!String.IsNullOrWhiteSpace(xmlFilePath))
             {
                 _xmlFile = new VCXmlFileInfo(xmlFilePath, resourceObjectType);
+                _resourceObjectType = resourceObjectType;
             }
         }
         /// <summary>
@@ -45,6 +47,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             if (!String.IsNullOrWhiteSpace(xmlFilePath) && !String.IsNullOrWhiteSpace(xsdName))
             {
                 _xmlFile = new VCXmlFileInfo(xmlFilePath, xsdName, resourceObjectType);
+                _resourceObjectType = resourceObjectType;
             }
         }
         #endregion
@@ -104,6 +107,12 @@ namespace Siemens.VirtualCommisioning.Utilities
         /// </summary>
         public bool IsValid()
         {
+            // The file is loaded again for each check, so what is validated is the file as it is
+            // now, including one written or created after construction.
+            if (_xmlFile != null)
+            {
+                _xmlFile = new VCXmlFileInfo(_xmlFile.XmlFilePath, _xmlFile.XsdName, _resourceObjectType);
+            }
             if (_xmlFile == null || !_xmlFile.IsValid())
             {
                 SLBTracer.Err("VCXmlFileDataSerializer.ReadData XML file {0} is invalid!", _xmlFile?.XmlFilePath);

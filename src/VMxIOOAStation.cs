@@ -75,6 +75,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 			if (!rtnVal.Succeeded)
 			{
 				SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't start session!");
+				DestroyJobList();
 				return false;
 			}
 
@@ -483,6 +484,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 			if (!_oaStationDataProvider.OACommandService.CreateJobList(_oaJobListId))
 			{
 				SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't create job list shared memory!");
+				_oaStationDataProvider.OACommandService.ReleaseJobListInstance(_oaJobListId);
 				return false;
 			}
 

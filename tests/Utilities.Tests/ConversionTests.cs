@@ -85,6 +85,8 @@ namespace Utilities.Tests
             Assert.Equal("VCResult: Value=5, Type=Int32, Result=True", new VCResult<int>(5, true).ToString());
             Assert.Equal("VCByteResult: Value=abc, BytesUsed=3, Type=String, Result=False",
                 new VCByteResult<string>("abc", 3, false).ToString());
+            Assert.Equal("VCResult: Value=, Type=, Result=False", new VCResult<string>().ToString());
+            Assert.Equal("VCByteResult: Value=, BytesUsed=0, Type=, Result=False", new VCByteResult<byte[]>().ToString());
             Assert.Equal("VCActiveProcess: Pid=7, ModuleName=m.exe, FileName=/x/m.exe",
                 new VCActiveProcess(7, "m.exe", "/x/m.exe").ToString());
             Assert.Equal("VCActiveProcess: Pid=0, ModuleName=, FileName=", new VCActiveProcess().ToString());

@@ -89,6 +89,9 @@ namespace Utilities.Tests
         {
             [Import]
             public IPlugin Plugin { get; set; }
+
+            [Import]
+            public Lazy<IPlugin> LazyPlugin { get; set; }
         }
 
         [Fact]
@@ -103,6 +106,7 @@ namespace Utilities.Tests
             var host = new Host();
             Assert.True(VCModuleHelper.LoadModuleWithMEF(PluginPath, host));
             Assert.Equal("plug-in", host.Plugin.Name);
+            Assert.Equal("plug-in", host.LazyPlugin.Value.Name);
             Assert.False(VCModuleHelper.LoadModuleWithMEF(typeof(PluginTests).Assembly.Location, new Host()));
             Assert.False(VCModuleHelper.LoadModuleWithMEF(PluginPath, null));
         }

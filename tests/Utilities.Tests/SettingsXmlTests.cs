@@ -154,6 +154,7 @@ namespace Utilities.Tests
                 SerializationObj = new Machine { Name = "Mill", Axes = 5 }
             };
             Assert.True(writer.SaveData());
+            Assert.True(writer.ReadData());
 
             var reader = new VCXmlFileDataSerializer<Machine>(path, typeof(Machine));
             Assert.True(reader.IsValid());

@@ -102,7 +102,8 @@ namespace Utilities.Tests
                 Assert.False(owner.ReadBit(32768, 0).Succeeded);
                 Assert.False(owner.ReadMultiByteString(0, 0).Succeeded);
                 Assert.Equal("", owner.ReadString(0, 0).Value);
-                Assert.False(owner.ReadString(32766, 1).Succeeded);
+                Assert.True(owner.ReadString(32766, 1).Succeeded);
+                Assert.False(owner.ReadString(32767, 1).Succeeded);
             }
         }
 
