@@ -16,7 +16,7 @@ namespace Siemens.VirtualCommisioning.Utilities
     {
         public IVCResult<string> ExecuteShellCommand(string cmdArgument)
         {
-            var R = new VCResult<string>();
+            var res = new VCResult<string>();
 
             using (System.Diagnostics.Process process = new System.Diagnostics.Process())
             {
@@ -41,19 +41,19 @@ namespace Siemens.VirtualCommisioning.Utilities
                 catch (ObjectDisposedException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while executing command: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
                 /* Exception can be thrown. Behaviour proven by developers. */
                 catch (InvalidOperationException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while executing command: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
                 /* Exception can be thrown. Behaviour proven by developers. */
                 catch (Win32Exception exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while executing command: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
                 /* Exception can be thrown. Behaviour proven by developers. */
                 catch (System.SystemException exc)
@@ -61,7 +61,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                     // Catches any remaining system exception from Start, so no start failure
                     // leaves this method.
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while executing command: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
 
                 var output = string.Empty;
@@ -78,17 +78,17 @@ namespace Siemens.VirtualCommisioning.Utilities
                 catch (System.InvalidOperationException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while reading StandardOutput of: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
                 catch (System.OutOfMemoryException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while reading StandardOutput of: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
                 catch (System.IO.IOException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while reading StandardOutput of: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
 
 
@@ -103,17 +103,17 @@ namespace Siemens.VirtualCommisioning.Utilities
                 catch (System.InvalidOperationException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while reading StandardError of: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
                 catch (System.OutOfMemoryException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while reading StandardError of: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
                 catch (System.IO.IOException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while reading StandardError of: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
 
                 try
@@ -126,16 +126,16 @@ namespace Siemens.VirtualCommisioning.Utilities
                 catch (System.InvalidOperationException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while executing command: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
                 catch (System.SystemException exc)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Err(), "Error while executing command: \"{0}\" Error: \"{1}\"", cmdArgument, exc.Message);
-                    return R;
+                    return res;
                 }
 
                 // An empty string is still a successful result when the command writes nothing.
-                return R = new VCResult<string>(output, true);
+                return new VCResult<string>(output, true);
             }
         }
     }

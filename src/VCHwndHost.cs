@@ -22,7 +22,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 		/// </summary>
 		private static IntPtr s_bgBrush;
 		private VCWin32NativeDllWrapper.Win32WndProc m_customWndProc;
-		private IntPtr s_oldWndProc = IntPtr.Zero;
+		private IntPtr m_oldWndProc = IntPtr.Zero;
 		private int m_nHeight;
 		private IntPtr m_hwndHost;
 		private int m_nWidth;
@@ -87,7 +87,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 			// it while the parent still calls it.
 			m_customWndProc = CustomWndProc;
 			// GWL_WNDPROC
-			s_oldWndProc = VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(m_hwndHost), -4, m_customWndProc);
+			m_oldWndProc = VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(m_hwndHost), -4, m_customWndProc);
 
 			return new HandleRef(this, m_hwndHost);
 		}
@@ -100,9 +100,9 @@ namespace Siemens.VirtualCommisioning.Utilities
 		{
 			// The parent gets its own window procedure back, so it no longer calls this host's
 			// delegate once the host is gone.
-			if (s_oldWndProc != IntPtr.Zero)
+			if (m_oldWndProc != IntPtr.Zero)
 			{
-				VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(hwnd.Handle), -4, s_oldWndProc);
+				VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(hwnd.Handle), -4, m_oldWndProc);
 			}
 			VCWin32NativeDllWrapper.DestroyWindow(hwnd.Handle);
 		}
@@ -119,7 +119,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 			else
 			{
 				// All other messages go to the parent's previous window procedure.
-				wndProcRes = VCWin32NativeDllWrapper.CallWindowProc(s_oldWndProc, hWnd, msg, wParam, lParam);
+				wndProcRes = VCWin32NativeDllWrapper.CallWindowProc(m_oldWndProc, hWnd, msg, wParam, lParam);
 			}
 
 			return wndProcRes;

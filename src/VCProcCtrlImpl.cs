@@ -104,13 +104,13 @@ namespace Siemens.VirtualCommisioning.Utilities
                     return false;
                 }
 
-                var processModuleNameAsInfoRes = process.GetMainModuleModuleName();
-                if (!processModuleNameAsInfoRes.Succeeded ||
-                    processModuleNameAsInfoRes.Value != processInformation.ModuleName)
+                var processModuleNameRes = process.GetMainModuleModuleName();
+                if (!processModuleNameRes.Succeeded ||
+                    processModuleNameRes.Value != processInformation.ModuleName)
                 {
                     SLBTracer.Text(SLBTraceLevelProvider.Wrn(),
                         "Process module name mismatch (found {0}, should be {1})",
-                        processModuleNameAsInfoRes.Value, processInformation.ModuleName);
+                        processModuleNameRes.Value, processInformation.ModuleName);
                     return false;
                 }
                 return true;

@@ -11,11 +11,11 @@ namespace Siemens.VirtualCommisioning.Utilities
     /// </summary>
     internal class VCProcessWMIHelper : IDisposable
     {
-        private ManagementObject _projectManagementObject = null;
+        private ManagementObject _processManagementObject = null;
         private bool disposedValue = false;
 
         /// <summary>
-        /// Creates a new VCProjectProcessHelper with the given process Id
+        /// Creates a new VCProcessWMIHelper with the given process Id
         /// </summary>
         /// <param name="processId">The id of the process, the class should take information from</param>
         public VCProcessWMIHelper(int processId)
@@ -23,7 +23,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             // The path names the Win32_Process instance whose Handle key equals the id; the object
             // is only bound here, so a missing process shows up later as a failed property read.
             string projectManagmentObjectString = string.Format("Win32_Process.Handle={0}", processId);
-            _projectManagementObject = new ManagementObject(projectManagmentObjectString);
+            _processManagementObject = new ManagementObject(projectManagmentObjectString);
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         {
             IVCResult<T> result = new VCResult<T>();
 
-            if (_projectManagementObject == null)
+            if (_processManagementObject == null)
             {
                 SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Invalid initialization");
                 return result;
@@ -91,7 +91,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             {
                 // The indexer fetches the WMI instance on first access, so a process that has
                 // exited or an unknown property surfaces here as ManagementException.
-                queryObject = _projectManagementObject[propertyName];
+                queryObject = _processManagementObject[propertyName];
             }
             catch (ManagementException ex)
             {
@@ -129,13 +129,13 @@ namespace Siemens.VirtualCommisioning.Utilities
             {
                 if (disposing)
                 {
-                    if (_projectManagementObject != null)
+                    if (_processManagementObject != null)
                     {
                         // dispose wmi-object and delete
-                        _projectManagementObject.Dispose();
+                        _processManagementObject.Dispose();
                         // Setting the field to null makes later property reads fail with "Invalid
                         // initialization" instead of touching a disposed object.
-                        _projectManagementObject = null;
+                        _processManagementObject = null;
                     }
                 }
 

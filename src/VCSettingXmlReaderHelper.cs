@@ -12,27 +12,27 @@ namespace Siemens.VirtualCommisioning.Utilities
     /// </summary>
     public class VCSettingXmlReaderHelper : IVCSettingXmlHelperInstance
     {
-        private readonly VCXmlReaderInfo _xmlStreamInfo;
+        private readonly VCXmlReaderInfo _xmlReaderInfo;
         private readonly VCSettingXmlHelper _xmlSettingsHelper;
 
         public VCSettingXmlReaderHelper(XmlReader xmlReader, System.Type xsdResourceAssemblyType, string xsdName)
         {
-            _xmlStreamInfo = new VCXmlReaderInfo(xmlReader, xsdResourceAssemblyType, xsdName);
+            _xmlReaderInfo = new VCXmlReaderInfo(xmlReader, xsdResourceAssemblyType, xsdName);
             _xmlSettingsHelper = new VCSettingXmlHelper(this);
-            // Init calls back into InitXPathNavigator on this instance, so _xmlStreamInfo must be
+            // Init calls back into InitXPathNavigator on this instance, so _xmlReaderInfo must be
             // assigned before this line.
             _xmlSettingsHelper.Init();
         }
 
         public bool IsValid()
         {
-            if (_xmlStreamInfo == null)
+            if (_xmlReaderInfo == null)
             {
                 SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't access xml");
                 return false;
             }
             
-            if (!_xmlStreamInfo.IsValid())
+            if (!_xmlReaderInfo.IsValid())
             {
                 SLBTracer.Text(SLBTraceLevelProvider.Err(), "XML is not valid!");
                 return false;
@@ -52,13 +52,13 @@ namespace Siemens.VirtualCommisioning.Utilities
                 return result;
             }
             
-            if (_xmlStreamInfo == null)
+            if (_xmlReaderInfo == null)
             {
                 SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't access xml");
                 return result;
             }
 
-            return _xmlStreamInfo.GetXPathNavigator();
+            return _xmlReaderInfo.GetXPathNavigator();
         }
         
         public IVCResult<XPathNodeIterator> Select(string xPath)

@@ -23,7 +23,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             _theSharedMemory = null;
             _readOnly = readOnly;
             _byteSize = 0;
-            _shmCreatd = false;
+            _shmCreated = false;
             _name = null;
         }
 
@@ -97,7 +97,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 
             // Marks this instance as the owner, which ResizeSharedMemory requires;
             // CloseSharedMemory clears it.
-            _shmCreatd = true;
+            _shmCreated = true;
             return true;
         }
 
@@ -112,7 +112,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             // Disposes both the view and the mapped file; the name and size stay set, so a later
             // resize can recreate the region with them.
             Dispose(true);
-            _shmCreatd = false;
+            _shmCreated = false;
 
             return true;
         }
@@ -179,7 +179,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 
 			// Only the instance that created the region may resize it, because resizing closes and
 			// recreates the named region under the same name.
-			if (!_shmCreatd)
+			if (!_shmCreated)
 			{
                 SLBTracer.Text(SLBTraceLevelProvider.Err(), "Shared Memory created by another instance -> can't resize!");
                 return false;
@@ -663,26 +663,26 @@ namespace Siemens.VirtualCommisioning.Utilities
             uint nByteCntWrittenTotal = 0;
             // The terminator goes right after the written bytes, so the total is the UTF-16 byte
             // count plus 2; "AB" writes 4 + 2 = 6 bytes.
-            IVCResult<uint> operation_result = WriteString(value, nByteOffsetCurrBak);
-            if (!operation_result.Succeeded)
+            IVCResult<uint> operationResult = WriteString(value, nByteOffsetCurrBak);
+            if (!operationResult.Succeeded)
             {
                 SLBTracer.Text(SLBTraceLevelProvider.Err(), "Failed to write string!");
                 return ret;
             }
-            nByteOffsetCurrBak += operation_result.Value;
-            nByteCntWrittenTotal = operation_result.Value;
+            nByteOffsetCurrBak += operationResult.Value;
+            nByteCntWrittenTotal = operationResult.Value;
 
             // Two zero bytes form one UTF-16 null char, matching the two bytes per char written by
             // WriteString.
             byte[] terminator = new byte[2];
-            operation_result = WriteArray<byte>(nByteOffsetCurrBak, terminator);
-            if (!operation_result.Succeeded)
+            operationResult = WriteArray<byte>(nByteOffsetCurrBak, terminator);
+            if (!operationResult.Succeeded)
             {
                 SLBTracer.Text(SLBTraceLevelProvider.Err(), "Failed to write string terminator!");
                 return ret;
             }
 
-            nByteCntWrittenTotal += operation_result.Value;
+            nByteCntWrittenTotal += operationResult.Value;
 
             return new VCResult<uint>(nByteCntWrittenTotal, true);
         }
@@ -937,7 +937,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         MemoryMappedFile _theSharedMemory;
         ulong _byteSize;
         readonly bool _readOnly;
-        bool _shmCreatd;
+        bool _shmCreated;
 		string _name;
 		const ulong _defaultPageSize = 32768;
 

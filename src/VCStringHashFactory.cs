@@ -39,9 +39,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 
             // Polynomial hash: sum of value(c_i) * 59^i mod 64997. For "Ab": 1*1 + 28*59 = 1653.
             uint hash = 0;
-            // The starting power 59^0 = 1 happens to equal Char_Value_A; it is reused as that
-            // constant.
-            uint pPow = Char_Value_A;
+            uint pPow = 1;
 
             foreach (char cur in input.ToCharArray())
             {

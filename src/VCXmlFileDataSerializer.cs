@@ -62,7 +62,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         #endregion
 
         /// <summary>
-        /// Deserialize xmlFile content and stores in SerializedObj object 
+        /// Deserialize xmlFile content and stores in SerializationObj object 
         /// </summary>
         public bool ReadData()
         {
