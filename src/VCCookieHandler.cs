@@ -91,8 +91,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                 VCResult<uint> cookieResult = this.GetAndRemoveFreeCookie();
                 if (cookieResult.Succeeded)
                 {
-                    freeCookie = cookieResult.Value;
-                    return freeCookie;
+                    return cookieResult.Value;
                 }
             }
 

@@ -76,15 +76,12 @@ namespace Siemens.VirtualCommisioning.Utilities
         {
             // The layout must match ReadFromSharedMemory and WriteToSharedMemory, so adding or
             // reordering a field requires changing all three together.
-            int byteSize = 0;
-            byteSize +=
+            return
                 4 + // int
                 4 + // int
                 4 + // int
                 4 + // int
                 48; // Symbol256
-
-            return byteSize;
         }
 
         /// <summary>
@@ -120,7 +117,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 
             // Reading always starts at offset 0, unlike WriteToSharedMemory, which takes a start
             // offset.
-            ulong nextPosition = (ulong)0;
+            ulong nextPosition = 0;
 
             IVCByteResult<int> readResult = sharedMemoryAccess.Read<int>(nextPosition);
 

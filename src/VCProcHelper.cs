@@ -105,11 +105,10 @@ namespace Siemens.VirtualCommisioning.Utilities
                     SLBTracer.Trace(SLBTraceLevelProvider.Err(), "error to get process threads");
                     return false;
                 }
-                foreach (var t in procThreadsResult.Value)
+                foreach (ProcessThread t in procThreadsResult.Value)
                 {
-                    // The collection holds ProcessThread items; the thread id is cast to uint to
-                    // fit the native thread id.
-                    VCWin32NativeDllWrapper.EnumThreadWindows((uint)((ProcessThread)t).Id, EnumThreadCallbackWMCLOSE, IntPtr.Zero);
+                    // The thread id is cast to uint to fit the native thread id.
+                    VCWin32NativeDllWrapper.EnumThreadWindows((uint)t.Id, EnumThreadCallbackWMCLOSE, IntPtr.Zero);
                 }
             }
             else

@@ -22,8 +22,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         {
             // The path names the Win32_Process instance whose Handle key equals the id; the object
             // is only bound here, so a missing process shows up later as a failed property read.
-            string projectManagmentObjectString = string.Format("Win32_Process.Handle={0}", processId);
-            _processManagementObject = new ManagementObject(projectManagmentObjectString);
+            _processManagementObject = new ManagementObject(string.Format("Win32_Process.Handle={0}", processId));
         }
 
         /// <summary>

@@ -56,9 +56,9 @@ namespace Siemens.VirtualCommisioning.Utilities
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "VCResult: Value={0}, Type={1}, Result={2}",
-                (Value)?.ToString(),
-                (Value)?.GetType().Name,
-                (Succeeded).ToString());
+                Value?.ToString(),
+                Value?.GetType().Name,
+                Succeeded.ToString());
         }
     }
 }

@@ -481,7 +481,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                 return ret;
             }
 
-			return new VCByteResult<T[]>(data, (uint)(nReadBytes), true);
+			return new VCByteResult<T[]>(data, nReadBytes, true);
         }
 
 		public IVCByteResult<string> ReadString(ulong nByteOffset, uint nMaxLength)
@@ -652,7 +652,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                 return ret;
             }
 
-			return new VCResult<uint>((uint)byteCntToWrite, true);
+			return new VCResult<uint>(byteCntToWrite, true);
         }
 
         public IVCResult<uint> WriteTerminatedString(string value, ulong nByteOffset)
@@ -883,7 +883,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                 return ret;
             }
 
-            return new VCResult<uint>((uint)nByteCntToWrite, true);
+            return new VCResult<uint>(nByteCntToWrite, true);
         }
         #endregion
         #region Helpers
@@ -920,15 +920,13 @@ namespace Siemens.VirtualCommisioning.Utilities
 		/// </summary>
 		private ulong CalculatePageSizeBasedByteSize(ulong nByteSize)
 		{
-            var nbyteSizeInUlong = nByteSize;
-			ulong nDefaultPageSize = _defaultPageSize;
-			var multiplicator = nbyteSizeInUlong / nDefaultPageSize;
-			if (nbyteSizeInUlong % nDefaultPageSize != 0)
+			var multiplicator = nByteSize / _defaultPageSize;
+			if (nByteSize % _defaultPageSize != 0)
 			{
 				++multiplicator;
 			}
 
-			return multiplicator * nDefaultPageSize;
+			return multiplicator * _defaultPageSize;
 		}
 
 		#endregion

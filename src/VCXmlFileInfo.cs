@@ -81,7 +81,7 @@ namespace Siemens.VirtualCommisioning.Utilities
             // XDocument.Load.
             if (!XmlFileExists())
             {
-                SLBTracer.Err("Xml file {0} dosen't exists!", XmlFilePath.ToString());
+                SLBTracer.Err("Xml file {0} dosen't exists!", XmlFilePath);
                 return false;
             }
 

@@ -470,7 +470,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 			// Create job list instance
 			IVCResult<uint> rtnVal =
 				_oaStationDataProvider.OACommandService.CreateJobListInstance(
-					_oaStationDataProvider?.JobListName,
+					_oaStationDataProvider.JobListName,
 					_oaStationDataProvider.JobListByteSize);
 			if (!rtnVal.Succeeded)
 			{
