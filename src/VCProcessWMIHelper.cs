@@ -22,7 +22,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         {
             // The path names the Win32_Process instance whose Handle key equals the id; the object
             // is only bound here, so a missing process shows up later as a failed property read.
-            _processManagementObject = new ManagementObject(string.Format("Win32_Process.Handle={0}", processId));
+            _processManagementObject = new ManagementObject(string.Format(VCUtilitiesDefines.WMIProcessSelector, processId));
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         /// <returns>IVCResult of string with the result of this method</returns>
         public IVCResult<string> GetMainModuleModuleName()
         {
-            return this.GetProcessPropertyObject<string>("Name");
+            return this.GetProcessPropertyObject<string>(VCUtilitiesDefines.WMIProcessPropertyName);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         /// <returns>IVCResult of string with the result of this method</returns>
         public IVCResult<string> GetMainModuleFileName()
         {
-            return this.GetProcessPropertyObject<string>("ExecutablePath");
+            return this.GetProcessPropertyObject<string>(VCUtilitiesDefines.WMIProcessPropertyExecutablePath);
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Siemens.VirtualCommisioning.Utilities
         {
             // A live process always has at least one thread, so zero threads is taken as not
             // running.
-            IVCResult<uint> threadInformation = GetProcessPropertyObject<uint>("ThreadCount");
+            IVCResult<uint> threadInformation = GetProcessPropertyObject<uint>(VCUtilitiesDefines.WMIProcessPropertyThreadCount);
             if (!threadInformation.Succeeded)
             {
                 SLBTracer.Trace(SLBTraceLevelProvider.Err(), "No thread count information available");

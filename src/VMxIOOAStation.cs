@@ -286,7 +286,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 			// The catalog and symbol are fixed names rather than taken from an element identity.
 			// The service's own result is passed on only when it succeeded, and a fresh one is
 			// returned otherwise.
-			IVCResult<uint[]> rtnVal = oaDictionaryAccessService.GetUIntegerArray_32Bit("PLCSimAdv", "ModifiedPLCSymbols");
+			IVCResult<uint[]> rtnVal = oaDictionaryAccessService.GetUIntegerArray_32Bit(VMxIOOADefinition.DataSourceComponent, VMxIOOADefinition.ModifiedPLCSymbolsDictionaryEntryName);
 			if (rtnVal.Succeeded == false)
 			{
 				SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't get catalog value!");
