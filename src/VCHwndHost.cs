@@ -86,8 +86,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 			// native pointer is handed to Windows, and without the field the collector could free
 			// it while the parent still calls it.
 			m_customWndProc = CustomWndProc;
-			// GWL_WNDPROC
-			m_oldWndProc = VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(m_hwndHost), -4, m_customWndProc);
+			m_oldWndProc = VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(m_hwndHost), VCWin32NativeDllWrapper.GWL_WNDPROC, m_customWndProc);
 
 			return new HandleRef(this, m_hwndHost);
 		}
@@ -102,7 +101,7 @@ namespace Siemens.VirtualCommisioning.Utilities
 			// delegate once the host is gone.
 			if (m_oldWndProc != IntPtr.Zero)
 			{
-				VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(hwnd.Handle), -4, m_oldWndProc);
+				VCWin32NativeDllWrapper.SetWindowLong(VCWin32NativeDllWrapper.GetParent(hwnd.Handle), VCWin32NativeDllWrapper.GWL_WNDPROC, m_oldWndProc);
 			}
 			VCWin32NativeDllWrapper.DestroyWindow(hwnd.Handle);
 		}
